@@ -195,4 +195,54 @@ namespace SydaDor.GAIA.Service.Messager.Lib
             private set { }
         }
     }
+    /// <summary>
+    ///     解析任务
+    /// </summary>
+    [Serializable]
+    [DataContract]
+    public class ParserTask : BaseTask
+    {
+        public ParserTask(MsgMailEntity entity) : base(entity)
+        {
+            ParserName = entity.ParserName;
+            TemplateId = entity.TemplateId;
+            Segment1 = entity.Segment1;
+            Segment2 = entity.Segment2;
+            Segment3 = entity.Segment3;
+            Segment4 = entity.Segment4;
+            Segment5 = entity.Segment5;
+        }
+
+        public ParserTask(DomainObjects.EmailMessage msg) : base(msg)
+        {
+            ParserName = msg.ParserName;
+            TemplateId = msg.TemplateId;
+            Segment1 = msg.Segment1;
+            Segment2 = msg.Segment2;
+            Segment3 = msg.Segment3;
+            Segment4 = msg.Segment4;
+            Segment5 = msg.Segment5;
+        }
+
+        /// <summary>
+        ///     解析器名称
+        /// </summary>
+        [DataMember]
+        public string ParserName { get; set; }
+        /// <summary>
+        ///     模板Id
+        /// </summary>
+        [DataMember]
+        public string TemplateId { get; set; }
+        [DataMember]
+        public string Segment1 { get; set; }
+        [DataMember]
+        public string Segment2 { get; set; }
+        [DataMember]
+        public string Segment3 { get; set; }
+        [DataMember]
+        public string Segment4 { get; set; }
+        [DataMember]
+        public string Segment5 { get; set; }
+    }
 }

@@ -1,0 +1,25 @@
+-- The mail queue that other parts of the platform fill and the messager sends from.
+CREATE TABLE IF NOT EXISTS msg_mail (
+    id             varchar(64) PRIMARY KEY DEFAULT gen_random_uuid()::text,
+    app_module     varchar(128),
+    created_on     timestamp NOT NULL DEFAULT now(),
+    run_times      integer NOT NULL DEFAULT 0,
+    last_run_on    timestamp,
+    active_on      timestamp,
+    expired_on     timestamp,
+    file_group_id  varchar(64),
+    smtp_server_id varchar(64),
+    subject        text,
+    body           text,
+    recipient      text,
+    cc             text,
+    bcc            text,
+    parser_name    varchar(128),
+    template_id    varchar(128),
+    segment1       text,
+    segment2       text,
+    segment3       text,
+    segment4       text,
+    segment5       text,
+    status         varchar(32) NOT NULL DEFAULT 'MAIL_STASTU_INIT'
+);
