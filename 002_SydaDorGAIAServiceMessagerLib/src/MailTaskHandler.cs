@@ -44,6 +44,7 @@ namespace SydaDor.GAIA.Service.Messager.Lib
                         // The attempt is counted before the expiry check, so an expired task is
                         // stored with this extra run included.
                         task.RunTimes = task.RunTimes + 1;
+                        task.LastRunOn = SystemTime.Now();
 
                         if (task.ExpiredOn.HasValue)
                         {

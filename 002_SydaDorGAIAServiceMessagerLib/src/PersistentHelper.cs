@@ -28,8 +28,8 @@ namespace SydaDor.GAIA.Service.Messager.Lib
         /// <param name="task"></param>
         internal static void UpdateTask(BaseTask task)
         {
-            // Only Id, RunTimes, LastRunOn and Status are filled in. Nothing in the pool loop
-            // assigns LastRunOn, so it is written back as loaded from the database.
+            // Only Id, RunTimes, LastRunOn and Status are filled in. LastRunOn is the time of the
+            // latest attempt, set where the attempt is counted.
             var data = new MsgMailEntity();
             data.Id = task.Id;
             data.RunTimes = task.RunTimes;
