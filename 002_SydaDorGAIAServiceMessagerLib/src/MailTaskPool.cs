@@ -182,9 +182,9 @@ namespace SydaDor.GAIA.Service.Messager.Lib
 
                 isUse = true;
 
-                // Ids are compared with Equals, so a null taskId-equivalent is never matched. When
-                // several tasks share an Id, the earliest added one wins.
-                task = mailTasks.FirstOrDefault(p => p.Id.Equals(taskId));
+                // Ids are compared with the Guid's text, case ignored, so a null Id is never
+                // matched. When several tasks share an Id, the earliest added one wins.
+                task = mailTasks.FirstOrDefault(p => string.Equals(p.Id, taskId.ToString(), StringComparison.OrdinalIgnoreCase));
 
                 isUse = false;
 
