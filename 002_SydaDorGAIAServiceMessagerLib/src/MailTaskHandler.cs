@@ -97,7 +97,7 @@ namespace SydaDor.GAIA.Service.Messager.Lib
                             }
 
                             // This runs on every path after a send, so the status and RunTimes
-                            // always reach the database, even when the send threw.
+                            // are written back even when the send threw; a failed write is logged.
                             PersistentHelper.UpdateTask(task);
 
                             LogHelper.Debug(string.Format("邮件任务已经已经运行了{1}次,邮件任务标识:{0}", task.Id, task.RunTimes));

@@ -29,13 +29,22 @@ namespace SydaDor.GAIA.Service.Messager.Lib
         internal static void UpdateTask(BaseTask task)
         {
             // Only Id, RunTimes, LastRunOn and Status are filled in. LastRunOn is the time of the
-            // latest attempt, set where the attempt is counted.
+            // latest attempt, set where the attempt is counted. A database error is logged and
+            // swallowed, so the sending and parser loops keep running.
             var data = new MsgMailEntity();
             data.Id = task.Id;
             data.RunTimes = task.RunTimes;
             data.LastRunOn = task.LastRunOn;
             data.Status = task.Status;
-            _msgMailService.UpdateTask(data);
+            try
+            {
+                _msgMailService.UpdateTask(data);
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Debug(string.Format("数据库更新邮件状态（UpdateTask）异常:{0}", task.Id));
+                LogHelper.Exception("Mail Messager Service", ex);
+            }
         }
         /// <summary>
         ///     将任务添加到队列中

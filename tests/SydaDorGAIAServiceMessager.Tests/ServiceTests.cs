@@ -32,6 +32,30 @@ namespace SydaDorGAIAServiceMessager.Tests
         }
 
         [Fact]
+        public void SendingGoesOnAfterAStatusUpdateFails()
+        {
+            Queue.Sql("ALTER TABLE msg_mail ADD CONSTRAINT unsaved CHECK (subject NOT LIKE 'unsaved%' OR status <> 'MAIL_STATUS_SUCCESS')");
+            try
+            {
+                Bootstrapper.Run();
+                MessageService.Start();
+                // One row for each of the three sending loops: a loop that ended would leave "after" unsent.
+                for (var i = 0; i < 3; i++)
+                {
+                    Queue.Insert("recipient", "a@example.com", "subject", "unsaved" + i);
+                }
+                Queue.WaitFor(() => Queue.Mail("unsaved0") != null && Queue.Mail("unsaved1") != null && Queue.Mail("unsaved2") != null);
+                var after = Queue.Insert("recipient", "a@example.com", "subject", "after");
+                Queue.WaitFor(() => Queue.State(after) == "MAIL_STATUS_SUCCESS 1");
+            }
+            finally
+            {
+                MessageService.Stop();
+                Queue.Sql("ALTER TABLE msg_mail DROP CONSTRAINT unsaved");
+            }
+        }
+
+        [Fact]
         public void ExpiryActiveOnRetryWaitAndRunLimitFollowTheClock()
         {
             var now = new DateTime(2030, 1, 1, 9, 0, 0);
