@@ -86,7 +86,7 @@ namespace SydaDor.GAIA.Service.Messager.Lib
             }
             catch (Exception ex)
             {
-                LogHelper.Debug(string.Format("数据库写入信息（AddTask）异常", msg.Id));
+                LogHelper.Debug(string.Format("数据库写入信息（AddTask）异常:{0}", msg.Id));
                 LogHelper.Exception("Mail Messager Service", ex);
             }
 
