@@ -1,5 +1,5 @@
 // Stand-in for the GAIA kernel's mail queue entity, status and service. The service keeps the
-// queue in the PostgreSQL table of 002_SydaDorGAIAServiceMessagerLib/msg_mail.sql, reached through
+// queue in the PostgreSQL table of SydaDor.GAIA.Service.Messager.Lib/msg_mail.sql, reached through
 // the "GAIA" connection string of App.config.
 using System;
 using System.Collections.Generic;
