@@ -25,11 +25,11 @@ namespace SydaDor.GAIA.Service.Messager.Lib
             }
         }
 
-        public static void Error(string appModule, string format, params object[] args)
+        public static void Error(string subAppModule, string format, params object[] args)
         {
             try
             {
-                Log.Error(Constants.LogAppModule, appModule, format, args);
+                Log.Error(Constants.LogAppModule, subAppModule, format, args);
             }
             catch
             {

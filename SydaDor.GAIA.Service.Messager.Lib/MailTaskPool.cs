@@ -123,7 +123,7 @@ namespace SydaDor.GAIA.Service.Messager.Lib
         /// <returns></returns>
         public MailTask Read()
         {
-            MailTask te = null;
+            MailTask task = null;
             lock (this)
             {
                 if (isUse)
@@ -144,11 +144,11 @@ namespace SydaDor.GAIA.Service.Messager.Lib
 
                 // Returns the first task that is due and not already held. Marking it IsDoing
                 // while still under the lock stops two worker threads from taking the same task.
-                te = mailTasks.FirstOrDefault(p => p.PredictTime <= SystemTime.Now() && !p.IsDoing);
+                task = mailTasks.FirstOrDefault(p => p.PredictTime <= SystemTime.Now() && !p.IsDoing);
 
-                if (te != null)
+                if (task != null)
                 {
-                    te.IsDoing = true;
+                    task.IsDoing = true;
                 }
 
                 Count = mailTasks.Count;
@@ -158,7 +158,7 @@ namespace SydaDor.GAIA.Service.Messager.Lib
                 Monitor.Pulse(this);
             }
 
-            return te;
+            return task;
         }
 
         public MailTask GetTaskById(Guid taskId)

@@ -15,9 +15,9 @@ namespace SydaDor.GAIA.Service.Messager.Lib
         public ParsedMessage Process(ParserParameter msg)
         {
             var template = new UriTemplate("mapping");
-            var baseAdress = new Uri(_remoteUrl);
+            var baseAddress = new Uri(_remoteUrl);
             var vals = new NameValueCollection();
-            var uri = template.BindByName(baseAdress, vals);
+            var uri = template.BindByName(baseAddress, vals);
 
             var request = new HttpFormPostRawRequest();
             request.IsUseCache = false;

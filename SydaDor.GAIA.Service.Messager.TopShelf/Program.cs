@@ -17,9 +17,9 @@ namespace SydaDor.GAIA.Service.Messager.TopShelf {
         /// </summary>
         private static string ServiceName {
             get {
-                string message = ConfigurationManager.AppSettings[ "ServiceName" ];
-                if ( !string.IsNullOrEmpty(message) ) {
-                    return message.ToString();
+                string setting = ConfigurationManager.AppSettings[ "ServiceName" ];
+                if ( !string.IsNullOrEmpty(setting) ) {
+                    return setting;
                 }
                 else {
                     return SERVICE_NAME;
@@ -29,9 +29,9 @@ namespace SydaDor.GAIA.Service.Messager.TopShelf {
 
         private static string DisplayName {
             get {
-                string message = ConfigurationManager.AppSettings[ "DisplayName" ];
-                if ( !string.IsNullOrEmpty(message) ) {
-                    return message.ToString();
+                string setting = ConfigurationManager.AppSettings[ "DisplayName" ];
+                if ( !string.IsNullOrEmpty(setting) ) {
+                    return setting;
                 }
                 else {
                     return DISPLAY_NAME;
@@ -41,9 +41,9 @@ namespace SydaDor.GAIA.Service.Messager.TopShelf {
 
         private static string ServiceDesc {
             get {
-                string message = ConfigurationManager.AppSettings[ "ServiceDesc" ];
-                if ( !string.IsNullOrEmpty(message) ) {
-                    return message.ToString();
+                string setting = ConfigurationManager.AppSettings[ "ServiceDesc" ];
+                if ( !string.IsNullOrEmpty(setting) ) {
+                    return setting;
                 }
                 else {
                     return SERVICE_DESC;
