@@ -105,7 +105,7 @@ namespace SydaDor.GAIA.Service.Messager.Lib
             // Debug writes only to the console. It skips Log and has no try/catch, so a console
             // failure here reaches the caller.
             Console.WriteLine(string.Format("{0}    {1}", Thread.CurrentThread.Name, DateTime.Now));
-            Console.WriteLine(string.Format("{0}", message));
+            Console.WriteLine(message);
         }
     }
 }

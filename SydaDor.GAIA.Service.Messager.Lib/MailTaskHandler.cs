@@ -27,7 +27,7 @@ namespace SydaDor.GAIA.Service.Messager.Lib
                 // escapes the inner try ends the thread through the outer catch.
                 while (MessageService.CanLoop)
                 {
-                    LogHelper.Debug(string.Format("正在读取邮件任务..."));
+                    LogHelper.Debug("正在读取邮件任务...");
                     var task = MailTaskPool.Instance().Read();
                     if (task != null)
                     {
@@ -105,7 +105,7 @@ namespace SydaDor.GAIA.Service.Messager.Lib
                     }
                     else
                     {
-                        LogHelper.Debug(string.Format("未读取到邮件任务"));
+                        LogHelper.Debug("未读取到邮件任务");
                     }
 
                     // The thread pauses 100 ms after every pass, including passes that found no

@@ -22,7 +22,7 @@ namespace SydaDor.GAIA.Service.Messager.Lib
             {
                 while (MessageService.CanLoop)
                 {
-                    LogHelper.Debug(string.Format("正在开始从数据库中取邮件任务..."));
+                    LogHelper.Debug("正在开始从数据库中取邮件任务...");
                     var lst = PersistentHelper.SyncDBToQueue();
 
                     EnterPool(lst);

@@ -107,7 +107,7 @@ namespace SydaDor.GAIA.Service.Messager.Lib
             }
             catch (Exception ex)
             {
-                LogHelper.Debug(string.Format("数据库读取 （SyncDBToQueue）异常"));
+                LogHelper.Debug("数据库读取 （SyncDBToQueue）异常");
                 LogHelper.Exception("Mail Messager Service", ex);
             }
 
@@ -126,7 +126,7 @@ namespace SydaDor.GAIA.Service.Messager.Lib
             }
             catch (Exception ex)
             {
-                LogHelper.Debug(string.Format("数据库初始化邮件任务（InitTasks）异常"));
+                LogHelper.Debug("数据库初始化邮件任务（InitTasks）异常");
                 LogHelper.Exception("Mail Messager Service", ex);
             }
         }
