@@ -144,7 +144,7 @@ namespace SydaDor.GAIA.Service.Messager.Lib
         [DataMember]
         public string FileGroupId { get; set; }
         /// <summary>
-        ///     Smpt服务器
+        ///     Smtp服务器
         /// </summary>
         [DataMember]
         public string SmtpServerId { get; set; }
